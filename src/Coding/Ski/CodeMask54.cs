@@ -1,5 +1,3 @@
-using SkiData.Oss.Devices;
-
 namespace SolnoVex.Coding.Ski
 {
     /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using SolnoVex.Coding;
 using SolnoVex.Coding.Ski;
-using SkiData.Oss.Devices.SystemsDevices.Utilities;
 
 namespace SolnoVex.Coding.Ski
 {
