@@ -33,7 +33,7 @@ namespace SolnoVex
     /// </summary>
     public RFLayer(RFLayer source, bool copyData) : this(source.DataCarrier, LayerActionEnum.Update)
     {
-      CopyFrom(source, copyData);
+      CopyFromAndJoinCarrier(source, copyData);
     }
 
     /// <summary>
@@ -41,10 +41,10 @@ namespace SolnoVex
     /// </summary>
     public RFLayer(RFLayer oldLayer, RFDataCarrier dataCarrier) : this(dataCarrier, LayerActionEnum.Create)
     {
-      CopyFrom(oldLayer, true);
+      CopyFromAndJoinCarrier(oldLayer, true);
     }
 
-    private void CopyFrom(RFLayer source, bool copyData)
+    private void CopyFromAndJoinCarrier(RFLayer source, bool copyData)
     {
       ApplicationNumber = source.ApplicationNumber;
       CompanyNumber = source.CompanyNumber;
