@@ -74,6 +74,9 @@ namespace SolnoVex.Tests
             RFLayer updated = CodeRental.UpdateLayer(layer, bm, new DateTime(2028, 1, 1));
             Assert.Equal(bm.Divisions, CodeRental.DecodeLayer(updated).Divisions);
             Assert.Equal(77, CodeRental.DecodeLayer(layer).Divisions[5].nArticleCode);
+
+            updated.Data = new byte[2];
+            Assert.Throws<DecodeException>(() => CodeRental.DecodeLayer(updated));
         }
 
         [Fact]

@@ -63,17 +63,17 @@ namespace SolnoVex.Coding.Rental
         public static bm_rental DecodeLayer(RFLayer layer) 
         {
             DecodeBitArray bitdata;
-            if (KDHelper.IsChipIso(layer.DataCarrier.Descriptor.ChipId))
-            {
-                bitdata = new DecodeBitArray(layer.GetData(false), 112, layer.VarData, 110);
-            }
-            else
-            {
-                bitdata = new DecodeBitArray(layer.GetData(false));
-            }
-
             try
             {
+                if (KDHelper.IsChipIso(layer.DataCarrier.Descriptor.ChipId))
+                {
+                    bitdata = new DecodeBitArray(layer.GetData(false), 112, layer.VarData, 110);
+                }
+                else
+                {
+                    bitdata = new DecodeBitArray(layer.GetData(false));
+                }
+
                 return bm_rental.FromDecodeBitArray(bitdata);
             }
             catch (Exception ex)
