@@ -154,13 +154,13 @@ namespace SolnoVex.Coding.Ski
 				_varBit = null;
 				PrepareDataNoIso(applicationId, companyId);
 			}
-			RFLayer rFLayer = datacarrier.CreateNewlayer();
-			rFLayer.ApplicationNumber = applicationId;
-			rFLayer.CompanyNumber = companyId;
+			RFLayer layer = datacarrier.CreateNewlayer();
+			layer.ApplicationNumber = applicationId;
+			layer.CompanyNumber = companyId;
 			// The layer number is always 0 for a newly made layer.
-			rFLayer.LayerNumber = 0;
-			PutDataInLayer(rFLayer);
-			return rFLayer;
+			layer.LayerNumber = 0;
+			PutDataInLayer(layer);
+			return layer;
 		}
 
 		private void PutDataInLayer(RFLayer layer)
@@ -188,11 +188,11 @@ namespace SolnoVex.Coding.Ski
 				throw new Exception("CodeSki.UpdateLayer error: invalid mask " + bm.MaskNumber);
 			}
 			RFDataCarrierDescriptor descriptor = layerToBeUpdated.DataCarrier.Descriptor;
-			RFLayer rFLayer = new RFLayer(layerToBeUpdated, true);
+			RFLayer layer = new RFLayer(layerToBeUpdated, true);
 			// The copy is decrypted in place before the bit array is built from it; PutDataInLayer
 			// encrypts it again at the end, so the two calls must stay paired.
-			SDCrypt.SDCryptDatacarrier(false, descriptor.ChipId, rFLayer.ApplicationNumber, descriptor.SerialNumber, rFLayer.Data);
-			_fixBit = new CodeBitArray(rFLayer.Data, rFLayer.DataBitCount);
+			SDCrypt.SDCryptDatacarrier(false, descriptor.ChipId, layer.ApplicationNumber, descriptor.SerialNumber, layer.Data);
+			_fixBit = new CodeBitArray(layer.Data, layer.DataBitCount);
 			// These deposit values are overwritten a few lines below by the decoded ones, so the
 			// new deposit date comes in only through the branch that handles
 			// SetExpirationDateAndDeposit.
@@ -230,7 +230,7 @@ namespace SolnoVex.Coding.Ski
 						nSetDepositMonthSince1996Var = _NewExpirationDate.MonthSince1996;
 					}
 				}
-				_varBit = new CodeBitArray(rFLayer.VarData, rFLayer.VarDataBitCount);
+				_varBit = new CodeBitArray(layer.VarData, layer.VarDataBitCount);
 				PrepareDataIso(decodeSki.OpenBitmapV3);
 			}
 			else
@@ -241,10 +241,10 @@ namespace SolnoVex.Coding.Ski
 					nSetExpirationMonthSince1996 = _NewExpirationDate.MonthSince1996;
 				}
 				_varBit = null;
-				PrepareDataNoIso(rFLayer.ApplicationNumber, rFLayer.CompanyNumber);
+				PrepareDataNoIso(layer.ApplicationNumber, layer.CompanyNumber);
 			}
-			PutDataInLayer(rFLayer);
-			return rFLayer;
+			PutDataInLayer(layer);
+			return layer;
 		}
 
 		private void PrepareDataNoIso(int applicationId, int companyId)
@@ -355,8 +355,8 @@ namespace SolnoVex.Coding.Ski
 		/// </summary>
 		private void PrepareDataIso(bool openBitmapsV3)
 		{
-			byte b = 0;
-			byte b2 = 0;
+			byte dtHour = 0;
+			byte dtHalfMinute = 0;
 			// The expiry is written first at fixed offsets, before the checksummed run that begins
 			// at byte 2, bit 7.
 			_fixBit.SetBits(0, 8, nSetExpirationMonthSince1996);
@@ -364,16 +364,16 @@ namespace SolnoVex.Coding.Ski
 			switch (bm.MaskNumber)
 			{
 				case 25:
-					b = bm25.DTHour;
-					b2 = (byte)(bm25.DTMinute / 2);
+					dtHour = bm25.DTHour;
+					dtHalfMinute = (byte)(bm25.DTMinute / 2);
 					break;
 				case 50:
-					b = bm50.DTHour;
-					b2 = (byte)(bm50.DTMinute / 2);
+					dtHour = bm50.DTHour;
+					dtHalfMinute = (byte)(bm50.DTMinute / 2);
 					break;
 			}
-			var codeBitArrayWithChecksum = new CodeBitArrayWithChecksum(_fixBit);
-			codeBitArrayWithChecksum.SetStart(2, 7);
+			var fixBits = new CodeBitArrayWithChecksum(_fixBit);
+			fixBits.SetStart(2, 7);
 			int numBitFix;
 			byte korrLayCntFix;
 			// V3 uses 138 bits, with 16-bit ticket numbers and a 32-bit NoProg; otherwise it is
@@ -383,136 +383,136 @@ namespace SolnoVex.Coding.Ski
 			{
 				numBitFix = 138;
 				var layCodeFix = 3;
-				codeBitArrayWithChecksum.SetBits(6, useChecksum: false, bm.MaskNumber);
-				codeBitArrayWithChecksum.SetBits(3, useChecksum: false, layCodeFix);
-				codeBitArrayWithChecksum.SetBits(5, useChecksum: false, (int)bm.Vip);
-				codeBitArrayWithChecksum.SetBits(2, useChecksum: false, (int)bm.PsLsBits);
-				codeBitArrayWithChecksum.SetBits(16, useChecksum: false, bm.LeftNumber);
-				codeBitArrayWithChecksum.SetBits(16, useChecksum: false, bm.RightNumber);
-				codeBitArrayWithChecksum.SetBits(32, useChecksum: false, bm.NoProg);
-				codeBitArrayWithChecksum.SetBits(8, useChecksum: false, (int)bm.CashComputer);
-				codeBitArrayWithChecksum.SetBits(8, useChecksum: false, (int)bm.TimeValue);
-				codeBitArrayWithChecksum.SetBits(4, useChecksum: false, (int)bm.TimeType);
-				codeBitArrayWithChecksum.SetBits(4, useChecksum: false, (int)bm.Graduation);
-				codeBitArrayWithChecksum.SetBits(5, useChecksum: false, (int)b);
-				codeBitArrayWithChecksum.SetBits(5, useChecksum: false, (int)b2);
+				fixBits.SetBits(6, useChecksum: false, bm.MaskNumber);
+				fixBits.SetBits(3, useChecksum: false, layCodeFix);
+				fixBits.SetBits(5, useChecksum: false, (int)bm.Vip);
+				fixBits.SetBits(2, useChecksum: false, (int)bm.PsLsBits);
+				fixBits.SetBits(16, useChecksum: false, bm.LeftNumber);
+				fixBits.SetBits(16, useChecksum: false, bm.RightNumber);
+				fixBits.SetBits(32, useChecksum: false, bm.NoProg);
+				fixBits.SetBits(8, useChecksum: false, (int)bm.CashComputer);
+				fixBits.SetBits(8, useChecksum: false, (int)bm.TimeValue);
+				fixBits.SetBits(4, useChecksum: false, (int)bm.TimeType);
+				fixBits.SetBits(4, useChecksum: false, (int)bm.Graduation);
+				fixBits.SetBits(5, useChecksum: false, (int)dtHour);
+				fixBits.SetBits(5, useChecksum: false, (int)dtHalfMinute);
 			}
 			else
 			{
 				numBitFix = 108;
 				// The layout code is 3 for V3 layers, 2 for mask 25 and 1 for every other layer.
-				var layCodeFix2 = bm.MaskNumber == 25 ? 2 : 1;
-				codeBitArrayWithChecksum.SetBits(6, useChecksum: false, bm.MaskNumber);
-				codeBitArrayWithChecksum.SetBits(3, useChecksum: false, layCodeFix2);
-				codeBitArrayWithChecksum.SetBits(5, useChecksum: false, (int)bm.Vip);
-				codeBitArrayWithChecksum.SetBits(2, useChecksum: false, (int)bm.PsLsBits);
-				codeBitArrayWithChecksum.SetBits(8, useChecksum: false, bm.LeftNumber);
-				codeBitArrayWithChecksum.SetBits(8, useChecksum: false, bm.RightNumber);
-				codeBitArrayWithChecksum.SetBits(8, useChecksum: false, (int)bm.TimeValue);
-				codeBitArrayWithChecksum.SetBits(4, useChecksum: false, (int)bm.TimeType);
-				codeBitArrayWithChecksum.SetBits(4, useChecksum: false, (int)bm.Graduation);
-				codeBitArrayWithChecksum.SetBits(5, useChecksum: false, (int)b);
-				codeBitArrayWithChecksum.SetBits(5, useChecksum: false, (int)b2);
-				codeBitArrayWithChecksum.SetBits(8, useChecksum: false, (int)bm.CashComputer);
-				codeBitArrayWithChecksum.SetBits(18, useChecksum: false, bm.NoProg);
+				var layCodeFix = bm.MaskNumber == 25 ? 2 : 1;
+				fixBits.SetBits(6, useChecksum: false, bm.MaskNumber);
+				fixBits.SetBits(3, useChecksum: false, layCodeFix);
+				fixBits.SetBits(5, useChecksum: false, (int)bm.Vip);
+				fixBits.SetBits(2, useChecksum: false, (int)bm.PsLsBits);
+				fixBits.SetBits(8, useChecksum: false, bm.LeftNumber);
+				fixBits.SetBits(8, useChecksum: false, bm.RightNumber);
+				fixBits.SetBits(8, useChecksum: false, (int)bm.TimeValue);
+				fixBits.SetBits(4, useChecksum: false, (int)bm.TimeType);
+				fixBits.SetBits(4, useChecksum: false, (int)bm.Graduation);
+				fixBits.SetBits(5, useChecksum: false, (int)dtHour);
+				fixBits.SetBits(5, useChecksum: false, (int)dtHalfMinute);
+				fixBits.SetBits(8, useChecksum: false, (int)bm.CashComputer);
+				fixBits.SetBits(18, useChecksum: false, bm.NoProg);
 			}
 			// The checksum is computed over the array after every fixed field is set, so any field
 			// written after this point would not be covered.
 			korrLayCntFix = SkiHelper.CalcChecksumIsoFix(_fixBit.ToByteArray(), numBitFix);
-			codeBitArrayWithChecksum.SetBits(8, useChecksum: false, (int)korrLayCntFix);
-			var codeBitArrayWithChecksum2 = new CodeBitArrayWithChecksum(_varBit);
+			fixBits.SetBits(8, useChecksum: false, (int)korrLayCntFix);
+			var varBits = new CodeBitArrayWithChecksum(_varBit);
 			// The first 4 bits of the variable part are always written as zero.
-			codeBitArrayWithChecksum2.SetBits(4, useChecksum: false, 0);
+			varBits.SetBits(4, useChecksum: false, 0);
 			switch (bm.MaskNumber)
 			{
 				case 14:
-					codeBitArrayWithChecksum2.SetBits(4, useChecksum: true, (int)bm.BTMonth);
-					codeBitArrayWithChecksum2.SetBits(5, useChecksum: true, (int)bm.BTDay);
-					codeBitArrayWithChecksum2.SetBits(4, useChecksum: true, (int)bm.Transaction);
-					codeBitArrayWithChecksum2.SetBits(3, useChecksum: true, (int)bm.UseCounter);
+					varBits.SetBits(4, useChecksum: true, (int)bm.BTMonth);
+					varBits.SetBits(5, useChecksum: true, (int)bm.BTDay);
+					varBits.SetBits(4, useChecksum: true, (int)bm.Transaction);
+					varBits.SetBits(3, useChecksum: true, (int)bm.UseCounter);
 					// The checksum slot is reserved at this point in the stream, and StoreChecksum
 					// fills it at the end. Fields after it may still count toward the checksum.
-					codeBitArrayWithChecksum2.ReserveChecksum();
-					codeBitArrayWithChecksum2.SkipBits(3);
-					codeBitArrayWithChecksum2.SetBits(4, useChecksum: true, (int)bm.Position);
-					codeBitArrayWithChecksum2.SetBits(5, useChecksum: true, (int)bm.BTHour);
-					codeBitArrayWithChecksum2.SetBits(5, useChecksum: true, (int)bm.BTMinute / 2);
-					codeBitArrayWithChecksum2.SetBits(7, useChecksum: true, (int)bm.CompanyOffset);
-					codeBitArrayWithChecksum2.SetBits(12, useChecksum: true, bm14.HoursAccount >> 1);
+					varBits.ReserveChecksum();
+					varBits.SkipBits(3);
+					varBits.SetBits(4, useChecksum: true, (int)bm.Position);
+					varBits.SetBits(5, useChecksum: true, (int)bm.BTHour);
+					varBits.SetBits(5, useChecksum: true, (int)bm.BTMinute / 2);
+					varBits.SetBits(7, useChecksum: true, (int)bm.CompanyOffset);
+					varBits.SetBits(12, useChecksum: true, bm14.HoursAccount >> 1);
 					break;
 				case 25:
-					codeBitArrayWithChecksum2.SetBits(4, useChecksum: true, (int)bm.BTMonth);
-					codeBitArrayWithChecksum2.SetBits(5, useChecksum: true, (int)bm.BTDay);
-					codeBitArrayWithChecksum2.SetBits(11, useChecksum: true, bm25.FirstEntry);
-					codeBitArrayWithChecksum2.SetBits(14, useChecksum: true, bm25.Account1);
-					codeBitArrayWithChecksum2.SetBits(9, useChecksum: true, bm25.Account3);
-					codeBitArrayWithChecksum2.SetBits(5, useChecksum: true, (int)bm25.LastDebitHour);
-					codeBitArrayWithChecksum2.SetBits(4, useChecksum: true, (int)bm25.HourAccountToday);
-					codeBitArrayWithChecksum2.ReserveChecksum();
-					codeBitArrayWithChecksum2.SetBits(6, useChecksum: true, bm25.Account2);
+					varBits.SetBits(4, useChecksum: true, (int)bm.BTMonth);
+					varBits.SetBits(5, useChecksum: true, (int)bm.BTDay);
+					varBits.SetBits(11, useChecksum: true, bm25.FirstEntry);
+					varBits.SetBits(14, useChecksum: true, bm25.Account1);
+					varBits.SetBits(9, useChecksum: true, bm25.Account3);
+					varBits.SetBits(5, useChecksum: true, (int)bm25.LastDebitHour);
+					varBits.SetBits(4, useChecksum: true, (int)bm25.HourAccountToday);
+					varBits.ReserveChecksum();
+					varBits.SetBits(6, useChecksum: true, bm25.Account2);
 					// From here on, mask 25 writes position, time and counters outside the
 					// checksum, so readers can change them without recomputing it.
-					codeBitArrayWithChecksum2.SetBits(4, useChecksum: false, (int)bm.Position);
-					codeBitArrayWithChecksum2.SetBits(5, useChecksum: false, (int)bm.BTHour);
-					codeBitArrayWithChecksum2.SetBits(5, useChecksum: false, (int)bm.BTMinute / 2);
-					codeBitArrayWithChecksum2.SetBits(7, useChecksum: false, (int)bm.CompanyOffset);
-					codeBitArrayWithChecksum2.SkipBits(26);
-					codeBitArrayWithChecksum2.SetBits(3, useChecksum: false, (int)bm.UseCounter);
-					codeBitArrayWithChecksum2.SetBits(4, useChecksum: false, (int)bm.Transaction);
+					varBits.SetBits(4, useChecksum: false, (int)bm.Position);
+					varBits.SetBits(5, useChecksum: false, (int)bm.BTHour);
+					varBits.SetBits(5, useChecksum: false, (int)bm.BTMinute / 2);
+					varBits.SetBits(7, useChecksum: false, (int)bm.CompanyOffset);
+					varBits.SkipBits(26);
+					varBits.SetBits(3, useChecksum: false, (int)bm.UseCounter);
+					varBits.SetBits(4, useChecksum: false, (int)bm.Transaction);
 					break;
 				case 50:
-					codeBitArrayWithChecksum2.SetBits(8, useChecksum: true, nSetDepositMonthSince1996Var);
-					codeBitArrayWithChecksum2.SetBits(5, useChecksum: true, nSetDepositDayVar);
-					codeBitArrayWithChecksum2.SkipBits(8);
-					codeBitArrayWithChecksum2.SetBits(4, useChecksum: true, (int)bm.BTMonth);
-					codeBitArrayWithChecksum2.SetBits(5, useChecksum: true, (int)bm.BTDay);
-					codeBitArrayWithChecksum2.ReserveChecksum();
+					varBits.SetBits(8, useChecksum: true, nSetDepositMonthSince1996Var);
+					varBits.SetBits(5, useChecksum: true, nSetDepositDayVar);
+					varBits.SkipBits(8);
+					varBits.SetBits(4, useChecksum: true, (int)bm.BTMonth);
+					varBits.SetBits(5, useChecksum: true, (int)bm.BTDay);
+					varBits.ReserveChecksum();
 					break;
 				case 51:
-					codeBitArrayWithChecksum2.SetBits(8, useChecksum: true, nSetDepositMonthSince1996Var);
-					codeBitArrayWithChecksum2.SetBits(5, useChecksum: true, nSetDepositDayVar);
-					codeBitArrayWithChecksum2.SetBits(6, useChecksum: true, bm51.RemainingDays);
-					codeBitArrayWithChecksum2.SetBits(4, useChecksum: true, (int)bm.BTMonth);
-					codeBitArrayWithChecksum2.SetBits(5, useChecksum: true, (int)bm.BTDay);
-					codeBitArrayWithChecksum2.SetBits(8, useChecksum: true, bm51.FirstEntry);
-					codeBitArrayWithChecksum2.ReserveChecksum();
+					varBits.SetBits(8, useChecksum: true, nSetDepositMonthSince1996Var);
+					varBits.SetBits(5, useChecksum: true, nSetDepositDayVar);
+					varBits.SetBits(6, useChecksum: true, bm51.RemainingDays);
+					varBits.SetBits(4, useChecksum: true, (int)bm.BTMonth);
+					varBits.SetBits(5, useChecksum: true, (int)bm.BTDay);
+					varBits.SetBits(8, useChecksum: true, bm51.FirstEntry);
+					varBits.ReserveChecksum();
 					break;
 				case 52:
-					codeBitArrayWithChecksum2.SetBits(4, useChecksum: true, (int)bm.BTMonth);
-					codeBitArrayWithChecksum2.SetBits(5, useChecksum: true, (int)bm.BTDay);
-					codeBitArrayWithChecksum2.SetBits(5, useChecksum: true, (int)bm.BTHour);
-					codeBitArrayWithChecksum2.SetBits(5, useChecksum: true, (int)bm.BTMinute / 2);
-					codeBitArrayWithChecksum2.SetBits(4, useChecksum: true, (int)bm.Position);
-					codeBitArrayWithChecksum2.SetBits(16, useChecksum: true, bm52.RemainingPoints);
-					codeBitArrayWithChecksum2.SkipBits(6);
-					codeBitArrayWithChecksum2.SetBits(7, useChecksum: true, (int)bm.CompanyOffset);
-					codeBitArrayWithChecksum2.ReserveChecksum();
+					varBits.SetBits(4, useChecksum: true, (int)bm.BTMonth);
+					varBits.SetBits(5, useChecksum: true, (int)bm.BTDay);
+					varBits.SetBits(5, useChecksum: true, (int)bm.BTHour);
+					varBits.SetBits(5, useChecksum: true, (int)bm.BTMinute / 2);
+					varBits.SetBits(4, useChecksum: true, (int)bm.Position);
+					varBits.SetBits(16, useChecksum: true, bm52.RemainingPoints);
+					varBits.SkipBits(6);
+					varBits.SetBits(7, useChecksum: true, (int)bm.CompanyOffset);
+					varBits.ReserveChecksum();
 					// RemainingPoints is written a second time after the checksum slot.
-					codeBitArrayWithChecksum2.SetBits(16, useChecksum: true, bm52.RemainingPoints);
-					codeBitArrayWithChecksum2.SkipBits(6);
-					codeBitArrayWithChecksum2.SetBits(4, useChecksum: true, (int)bm.Transaction);
-					codeBitArrayWithChecksum2.SetBits(3, useChecksum: true, (int)bm.UseCounter);
+					varBits.SetBits(16, useChecksum: true, bm52.RemainingPoints);
+					varBits.SkipBits(6);
+					varBits.SetBits(4, useChecksum: true, (int)bm.Transaction);
+					varBits.SetBits(3, useChecksum: true, (int)bm.UseCounter);
 					break;
 				case 53:
-					codeBitArrayWithChecksum2.ReserveChecksum();
-					codeBitArrayWithChecksum2.SkipBits(20);
+					varBits.ReserveChecksum();
+					varBits.SkipBits(20);
 					for (var i = 0; i < bm53.Sections.Length; ++i)
 					{
-						codeBitArrayWithChecksum2.SetBits(4, useChecksum: true, bm53.Sections[i]);
+						varBits.SetBits(4, useChecksum: true, bm53.Sections[i]);
 					}
-					codeBitArrayWithChecksum2.SetBits(4, useChecksum: true, (int)bm.Transaction);
+					varBits.SetBits(4, useChecksum: true, (int)bm.Transaction);
 					break;
 				case 54:
 					// Mask 54 writes the deposit date at byte 6, bit 5, and then goes back to byte
 					// 0, bit 3 for the remaining fields.
-					codeBitArrayWithChecksum2.SetStart(6, 5);
-					codeBitArrayWithChecksum2.SetBits(8, useChecksum: true, nSetDepositMonthSince1996Var);
-					codeBitArrayWithChecksum2.SetBits(5, useChecksum: true, nSetDepositDayVar);
-					codeBitArrayWithChecksum2.SetStart(0, 3);
-					codeBitArrayWithChecksum2.SetBits(4, useChecksum: true, (int)bm.BTMonth);
-					codeBitArrayWithChecksum2.SetBits(5, useChecksum: true, (int)bm.BTDay);
-					codeBitArrayWithChecksum2.SetBits(29, useChecksum: true, bm54.RawData);
-					codeBitArrayWithChecksum2.ReserveChecksum();
+					varBits.SetStart(6, 5);
+					varBits.SetBits(8, useChecksum: true, nSetDepositMonthSince1996Var);
+					varBits.SetBits(5, useChecksum: true, nSetDepositDayVar);
+					varBits.SetStart(0, 3);
+					varBits.SetBits(4, useChecksum: true, (int)bm.BTMonth);
+					varBits.SetBits(5, useChecksum: true, (int)bm.BTDay);
+					varBits.SetBits(29, useChecksum: true, bm54.RawData);
+					varBits.ReserveChecksum();
 					break;
 			}
 
@@ -523,20 +523,20 @@ namespace SolnoVex.Coding.Ski
 				case 50:
 				case 51:
 				case 54:
-					codeBitArrayWithChecksum2.SetStart(8, 7);
-					codeBitArrayWithChecksum2.SetBits(4, useChecksum: false, (int)bm.Position);
-					codeBitArrayWithChecksum2.SetBits(5, useChecksum: false, (int)bm.BTHour);
-					codeBitArrayWithChecksum2.SetBits(5, useChecksum: false, (int)bm.BTMinute / 2);
-					codeBitArrayWithChecksum2.SetBits(7, useChecksum: false, (int)bm.CompanyOffset);
-					codeBitArrayWithChecksum2.SetBits(3, useChecksum: false, (int)bm.UseCounter);
-					codeBitArrayWithChecksum2.SetBits(4, useChecksum: false, (int)bm.Transaction);
+					varBits.SetStart(8, 7);
+					varBits.SetBits(4, useChecksum: false, (int)bm.Position);
+					varBits.SetBits(5, useChecksum: false, (int)bm.BTHour);
+					varBits.SetBits(5, useChecksum: false, (int)bm.BTMinute / 2);
+					varBits.SetBits(7, useChecksum: false, (int)bm.CompanyOffset);
+					varBits.SetBits(3, useChecksum: false, (int)bm.UseCounter);
+					varBits.SetBits(4, useChecksum: false, (int)bm.Transaction);
 					break;
 			}
 
 			// This must run after every checksummed write, including the block above, because it
 			// reads the bits gathered so far.
-			var korrLayCntVar = SkiHelper.CalcChecksumIsoVar(codeBitArrayWithChecksum2.ChecksumByteArray, codeBitArrayWithChecksum2.CountBitChecksum);
-			codeBitArrayWithChecksum2.StoreChecksum(korrLayCntVar);
+			var korrLayCntVar = SkiHelper.CalcChecksumIsoVar(varBits.ChecksumByteArray, varBits.CountBitChecksum);
+			varBits.StoreChecksum(korrLayCntVar);
 		}
 	}
 }
