@@ -258,57 +258,57 @@ namespace SolnoVex.Coding.Ski
 			}
 			_fixBit.SetBits(18, 3, 9, applicationId);
 			_fixBit.SetBits(16, 0, 13, companyId);
-			_fixBit.SetBits(2, 7, 6, (int)bm.MaskNumber);
+			_fixBit.SetBits(2, 7, 6, bm.MaskNumber);
 			if (bm.MaskNumber == 14)
 			{
-				_fixBit.SetBits(16, 6, 6, (int)bm.CashComputer);
-				_fixBit.SetBits(7, 6, 4, (int)bm.Transaction);
+				_fixBit.SetBits(16, 6, 6, bm.CashComputer);
+				_fixBit.SetBits(7, 6, 4, bm.Transaction);
 				_fixBit.SetBits(9, 0, 18, bm.NoProg);
-				_fixBit.SetBits(13, 6, 2, (int)bm.PsLsBits);
-				_fixBit.SetBits(13, 4, 4, (int)bm.Graduation);
-				_fixBit.SetBits(2, 1, 4, (int)bm.TimeType);
-				_fixBit.SetBits(12, 6, 8, (int)bm.TimeValue);
-				_fixBit.SetBits(13, 0, 8, (int)bm.LeftNumber);
-				_fixBit.SetBits(14, 0, 8, (int)bm.RightNumber);
-				_fixBit.SetBits(3, 2, 3, (int)bm.Position);
-				_fixBit.SetBits(8, 7, 2, (int)bm.BTMonth);
-				_fixBit.SetBits(8, 5, 5, (int)bm.BTDay);
-				_fixBit.SetBits(4, 7, 5, (int)bm.BTHour);
+				_fixBit.SetBits(13, 6, 2, bm.PsLsBits);
+				_fixBit.SetBits(13, 4, 4, bm.Graduation);
+				_fixBit.SetBits(2, 1, 4, bm.TimeType);
+				_fixBit.SetBits(12, 6, 8, bm.TimeValue);
+				_fixBit.SetBits(13, 0, 8, bm.LeftNumber);
+				_fixBit.SetBits(14, 0, 8, bm.RightNumber);
+				_fixBit.SetBits(3, 2, 3, bm.Position);
+				_fixBit.SetBits(8, 7, 2, bm.BTMonth);
+				_fixBit.SetBits(8, 5, 5, bm.BTDay);
+				_fixBit.SetBits(4, 7, 5, bm.BTHour);
 				// Minutes are stored halved in 5 bits, so only even minutes survive; for example
 				// 37 is stored as 18 and reads back as 36.
-				_fixBit.SetBits(4, 2, 5, (int)bm.BTMinute / 2);
-				_fixBit.SetBits(5, 5, 5, (int)bm.CompanyOffset);
+				_fixBit.SetBits(4, 2, 5, bm.BTMinute / 2);
+				_fixBit.SetBits(5, 5, 5, bm.CompanyOffset);
 				// CompanyOffset is split across two places: its low 5 bits go here and the bits
 				// above them go into 2 bits at byte 8. For example 70 stores 6 and 2.
-				_fixBit.SetBits(8, 0, 2, (int)bm.CompanyOffset >> 5);
-				_fixBit.SetBits(7, 2, 3, (int)bm.UseCounter);
-				_fixBit.SetBits(3, 5, 3, (int)bm.Vip);
+				_fixBit.SetBits(8, 0, 2, bm.CompanyOffset >> 5);
+				_fixBit.SetBits(7, 2, 3, bm.UseCounter);
+				_fixBit.SetBits(3, 5, 3, bm.Vip);
 				// Vip is split the same way: bits above the low 3 go into byte 15.
-				_fixBit.SetBits(15, 0, 2, (int)bm.Vip >> 3);
-				_fixBit.SetBits(9, 4, 4, (int)bm.Checksum);
+				_fixBit.SetBits(15, 0, 2, bm.Vip >> 3);
+				_fixBit.SetBits(9, 4, 4, bm.Checksum);
 			}
 			else
 			{
-				_fixBit.SetBits(2, 1, 7, (int)bm.CashComputer);
-				_fixBit.SetBits(7, 2, 3, (int)bm.Transaction);
+				_fixBit.SetBits(2, 1, 7, bm.CashComputer);
+				_fixBit.SetBits(7, 2, 3, bm.Transaction);
 				_fixBit.SetBits(10, 5, 18, bm.NoProg);
-				_fixBit.SetBits(12, 3, 2, (int)bm.PsLsBits);
-				_fixBit.SetBits(12, 1, 4, (int)bm.Graduation);
-				_fixBit.SetBits(13, 5, 4, (int)bm.TimeType);
-				_fixBit.SetBits(13, 1, 8, (int)bm.TimeValue);
-				_fixBit.SetBits(14, 1, 8, (int)bm.LeftNumber);
-				_fixBit.SetBits(15, 1, 8, (int)bm.RightNumber);
+				_fixBit.SetBits(12, 3, 2, bm.PsLsBits);
+				_fixBit.SetBits(12, 1, 4, bm.Graduation);
+				_fixBit.SetBits(13, 5, 4, bm.TimeType);
+				_fixBit.SetBits(13, 1, 8, bm.TimeValue);
+				_fixBit.SetBits(14, 1, 8, bm.LeftNumber);
+				_fixBit.SetBits(15, 1, 8, bm.RightNumber);
 				// Mask 53 leaves out position, entry time, company offset and use counter, because
 				// its section nibbles start at byte 3, bit 2 and would overlap these fields.
 				if (bm.MaskNumber != 53)
 				{
-					_fixBit.SetBits(3, 2, 3, (int)bm.Position);
-					_fixBit.SetBits(4, 7, 4, (int)bm.BTMonth);
-					_fixBit.SetBits(4, 3, 5, (int)bm.BTDay);
-					_fixBit.SetBits(5, 6, 5, (int)bm.BTHour);
-					_fixBit.SetBits(5, 1, 5, (int)bm.BTMinute / 2);
-					_fixBit.SetBits(6, 4, 7, (int)bm.CompanyOffset);
-					_fixBit.SetBits(7, 5, 3, (int)bm.UseCounter);
+					_fixBit.SetBits(3, 2, 3, bm.Position);
+					_fixBit.SetBits(4, 7, 4, bm.BTMonth);
+					_fixBit.SetBits(4, 3, 5, bm.BTDay);
+					_fixBit.SetBits(5, 6, 5, bm.BTHour);
+					_fixBit.SetBits(5, 1, 5, bm.BTMinute / 2);
+					_fixBit.SetBits(6, 4, 7, bm.CompanyOffset);
+					_fixBit.SetBits(7, 5, 3, bm.UseCounter);
 				}
 			}
 			switch (bm.MaskNumber)
@@ -320,8 +320,8 @@ namespace SolnoVex.Coding.Ski
 					_fixBit.SetBits(9, 6, 2, bm14.HoursAccount >> 11);
 					break;
 				case 50:
-					_fixBit.SetBits(9, 7, 5, (int)bm50.DTHour);
-					_fixBit.SetBits(9, 2, 5, (int)bm50.DTMinute / 2);
+					_fixBit.SetBits(9, 7, 5, bm50.DTHour);
+					_fixBit.SetBits(9, 2, 5, bm50.DTMinute / 2);
 					break;
 				case 51:
 					_fixBit.SetBits(8, 6, 6, bm51.RemainingDays);
@@ -385,17 +385,17 @@ namespace SolnoVex.Coding.Ski
 				var layCodeFix = 3;
 				fixBits.SetBits(6, useChecksum: false, bm.MaskNumber);
 				fixBits.SetBits(3, useChecksum: false, layCodeFix);
-				fixBits.SetBits(5, useChecksum: false, (int)bm.Vip);
-				fixBits.SetBits(2, useChecksum: false, (int)bm.PsLsBits);
+				fixBits.SetBits(5, useChecksum: false, bm.Vip);
+				fixBits.SetBits(2, useChecksum: false, bm.PsLsBits);
 				fixBits.SetBits(16, useChecksum: false, bm.LeftNumber);
 				fixBits.SetBits(16, useChecksum: false, bm.RightNumber);
 				fixBits.SetBits(32, useChecksum: false, bm.NoProg);
-				fixBits.SetBits(8, useChecksum: false, (int)bm.CashComputer);
-				fixBits.SetBits(8, useChecksum: false, (int)bm.TimeValue);
-				fixBits.SetBits(4, useChecksum: false, (int)bm.TimeType);
-				fixBits.SetBits(4, useChecksum: false, (int)bm.Graduation);
-				fixBits.SetBits(5, useChecksum: false, (int)dtHour);
-				fixBits.SetBits(5, useChecksum: false, (int)dtHalfMinute);
+				fixBits.SetBits(8, useChecksum: false, bm.CashComputer);
+				fixBits.SetBits(8, useChecksum: false, bm.TimeValue);
+				fixBits.SetBits(4, useChecksum: false, bm.TimeType);
+				fixBits.SetBits(4, useChecksum: false, bm.Graduation);
+				fixBits.SetBits(5, useChecksum: false, dtHour);
+				fixBits.SetBits(5, useChecksum: false, dtHalfMinute);
 			}
 			else
 			{
@@ -404,94 +404,94 @@ namespace SolnoVex.Coding.Ski
 				var layCodeFix = bm.MaskNumber == 25 ? 2 : 1;
 				fixBits.SetBits(6, useChecksum: false, bm.MaskNumber);
 				fixBits.SetBits(3, useChecksum: false, layCodeFix);
-				fixBits.SetBits(5, useChecksum: false, (int)bm.Vip);
-				fixBits.SetBits(2, useChecksum: false, (int)bm.PsLsBits);
+				fixBits.SetBits(5, useChecksum: false, bm.Vip);
+				fixBits.SetBits(2, useChecksum: false, bm.PsLsBits);
 				fixBits.SetBits(8, useChecksum: false, bm.LeftNumber);
 				fixBits.SetBits(8, useChecksum: false, bm.RightNumber);
-				fixBits.SetBits(8, useChecksum: false, (int)bm.TimeValue);
-				fixBits.SetBits(4, useChecksum: false, (int)bm.TimeType);
-				fixBits.SetBits(4, useChecksum: false, (int)bm.Graduation);
-				fixBits.SetBits(5, useChecksum: false, (int)dtHour);
-				fixBits.SetBits(5, useChecksum: false, (int)dtHalfMinute);
-				fixBits.SetBits(8, useChecksum: false, (int)bm.CashComputer);
+				fixBits.SetBits(8, useChecksum: false, bm.TimeValue);
+				fixBits.SetBits(4, useChecksum: false, bm.TimeType);
+				fixBits.SetBits(4, useChecksum: false, bm.Graduation);
+				fixBits.SetBits(5, useChecksum: false, dtHour);
+				fixBits.SetBits(5, useChecksum: false, dtHalfMinute);
+				fixBits.SetBits(8, useChecksum: false, bm.CashComputer);
 				fixBits.SetBits(18, useChecksum: false, bm.NoProg);
 			}
 			// The checksum is computed over the array after every fixed field is set, so any field
 			// written after this point would not be covered.
 			korrLayCntFix = SkiHelper.CalcChecksumIsoFix(_fixBit.ToByteArray(), numBitFix);
-			fixBits.SetBits(8, useChecksum: false, (int)korrLayCntFix);
+			fixBits.SetBits(8, useChecksum: false, korrLayCntFix);
 			var varBits = new CodeBitArrayWithChecksum(_varBit);
 			// The first 4 bits of the variable part are always written as zero.
 			varBits.SetBits(4, useChecksum: false, 0);
 			switch (bm.MaskNumber)
 			{
 				case 14:
-					varBits.SetBits(4, useChecksum: true, (int)bm.BTMonth);
-					varBits.SetBits(5, useChecksum: true, (int)bm.BTDay);
-					varBits.SetBits(4, useChecksum: true, (int)bm.Transaction);
-					varBits.SetBits(3, useChecksum: true, (int)bm.UseCounter);
+					varBits.SetBits(4, useChecksum: true, bm.BTMonth);
+					varBits.SetBits(5, useChecksum: true, bm.BTDay);
+					varBits.SetBits(4, useChecksum: true, bm.Transaction);
+					varBits.SetBits(3, useChecksum: true, bm.UseCounter);
 					// The checksum slot is reserved at this point in the stream, and StoreChecksum
 					// fills it at the end. Fields after it may still count toward the checksum.
 					varBits.ReserveChecksum();
 					varBits.SkipBits(3);
-					varBits.SetBits(4, useChecksum: true, (int)bm.Position);
-					varBits.SetBits(5, useChecksum: true, (int)bm.BTHour);
-					varBits.SetBits(5, useChecksum: true, (int)bm.BTMinute / 2);
-					varBits.SetBits(7, useChecksum: true, (int)bm.CompanyOffset);
+					varBits.SetBits(4, useChecksum: true, bm.Position);
+					varBits.SetBits(5, useChecksum: true, bm.BTHour);
+					varBits.SetBits(5, useChecksum: true, bm.BTMinute / 2);
+					varBits.SetBits(7, useChecksum: true, bm.CompanyOffset);
 					varBits.SetBits(12, useChecksum: true, bm14.HoursAccount >> 1);
 					break;
 				case 25:
-					varBits.SetBits(4, useChecksum: true, (int)bm.BTMonth);
-					varBits.SetBits(5, useChecksum: true, (int)bm.BTDay);
+					varBits.SetBits(4, useChecksum: true, bm.BTMonth);
+					varBits.SetBits(5, useChecksum: true, bm.BTDay);
 					varBits.SetBits(11, useChecksum: true, bm25.FirstEntry);
 					varBits.SetBits(14, useChecksum: true, bm25.Account1);
 					varBits.SetBits(9, useChecksum: true, bm25.Account3);
-					varBits.SetBits(5, useChecksum: true, (int)bm25.LastDebitHour);
-					varBits.SetBits(4, useChecksum: true, (int)bm25.HourAccountToday);
+					varBits.SetBits(5, useChecksum: true, bm25.LastDebitHour);
+					varBits.SetBits(4, useChecksum: true, bm25.HourAccountToday);
 					varBits.ReserveChecksum();
 					varBits.SetBits(6, useChecksum: true, bm25.Account2);
 					// From here on, mask 25 writes position, time and counters outside the
 					// checksum, so readers can change them without recomputing it.
-					varBits.SetBits(4, useChecksum: false, (int)bm.Position);
-					varBits.SetBits(5, useChecksum: false, (int)bm.BTHour);
-					varBits.SetBits(5, useChecksum: false, (int)bm.BTMinute / 2);
-					varBits.SetBits(7, useChecksum: false, (int)bm.CompanyOffset);
+					varBits.SetBits(4, useChecksum: false, bm.Position);
+					varBits.SetBits(5, useChecksum: false, bm.BTHour);
+					varBits.SetBits(5, useChecksum: false, bm.BTMinute / 2);
+					varBits.SetBits(7, useChecksum: false, bm.CompanyOffset);
 					varBits.SkipBits(26);
-					varBits.SetBits(3, useChecksum: false, (int)bm.UseCounter);
-					varBits.SetBits(4, useChecksum: false, (int)bm.Transaction);
+					varBits.SetBits(3, useChecksum: false, bm.UseCounter);
+					varBits.SetBits(4, useChecksum: false, bm.Transaction);
 					break;
 				case 50:
 					varBits.SetBits(8, useChecksum: true, nSetDepositMonthSince1996Var);
 					varBits.SetBits(5, useChecksum: true, nSetDepositDayVar);
 					varBits.SkipBits(8);
-					varBits.SetBits(4, useChecksum: true, (int)bm.BTMonth);
-					varBits.SetBits(5, useChecksum: true, (int)bm.BTDay);
+					varBits.SetBits(4, useChecksum: true, bm.BTMonth);
+					varBits.SetBits(5, useChecksum: true, bm.BTDay);
 					varBits.ReserveChecksum();
 					break;
 				case 51:
 					varBits.SetBits(8, useChecksum: true, nSetDepositMonthSince1996Var);
 					varBits.SetBits(5, useChecksum: true, nSetDepositDayVar);
 					varBits.SetBits(6, useChecksum: true, bm51.RemainingDays);
-					varBits.SetBits(4, useChecksum: true, (int)bm.BTMonth);
-					varBits.SetBits(5, useChecksum: true, (int)bm.BTDay);
+					varBits.SetBits(4, useChecksum: true, bm.BTMonth);
+					varBits.SetBits(5, useChecksum: true, bm.BTDay);
 					varBits.SetBits(8, useChecksum: true, bm51.FirstEntry);
 					varBits.ReserveChecksum();
 					break;
 				case 52:
-					varBits.SetBits(4, useChecksum: true, (int)bm.BTMonth);
-					varBits.SetBits(5, useChecksum: true, (int)bm.BTDay);
-					varBits.SetBits(5, useChecksum: true, (int)bm.BTHour);
-					varBits.SetBits(5, useChecksum: true, (int)bm.BTMinute / 2);
-					varBits.SetBits(4, useChecksum: true, (int)bm.Position);
+					varBits.SetBits(4, useChecksum: true, bm.BTMonth);
+					varBits.SetBits(5, useChecksum: true, bm.BTDay);
+					varBits.SetBits(5, useChecksum: true, bm.BTHour);
+					varBits.SetBits(5, useChecksum: true, bm.BTMinute / 2);
+					varBits.SetBits(4, useChecksum: true, bm.Position);
 					varBits.SetBits(16, useChecksum: true, bm52.RemainingPoints);
 					varBits.SkipBits(6);
-					varBits.SetBits(7, useChecksum: true, (int)bm.CompanyOffset);
+					varBits.SetBits(7, useChecksum: true, bm.CompanyOffset);
 					varBits.ReserveChecksum();
 					// RemainingPoints is written a second time after the checksum slot.
 					varBits.SetBits(16, useChecksum: true, bm52.RemainingPoints);
 					varBits.SkipBits(6);
-					varBits.SetBits(4, useChecksum: true, (int)bm.Transaction);
-					varBits.SetBits(3, useChecksum: true, (int)bm.UseCounter);
+					varBits.SetBits(4, useChecksum: true, bm.Transaction);
+					varBits.SetBits(3, useChecksum: true, bm.UseCounter);
 					break;
 				case 53:
 					varBits.ReserveChecksum();
@@ -500,7 +500,7 @@ namespace SolnoVex.Coding.Ski
 					{
 						varBits.SetBits(4, useChecksum: true, bm53.Sections[i]);
 					}
-					varBits.SetBits(4, useChecksum: true, (int)bm.Transaction);
+					varBits.SetBits(4, useChecksum: true, bm.Transaction);
 					break;
 				case 54:
 					// Mask 54 writes the deposit date at byte 6, bit 5, and then goes back to byte
@@ -509,8 +509,8 @@ namespace SolnoVex.Coding.Ski
 					varBits.SetBits(8, useChecksum: true, nSetDepositMonthSince1996Var);
 					varBits.SetBits(5, useChecksum: true, nSetDepositDayVar);
 					varBits.SetStart(0, 3);
-					varBits.SetBits(4, useChecksum: true, (int)bm.BTMonth);
-					varBits.SetBits(5, useChecksum: true, (int)bm.BTDay);
+					varBits.SetBits(4, useChecksum: true, bm.BTMonth);
+					varBits.SetBits(5, useChecksum: true, bm.BTDay);
 					varBits.SetBits(29, useChecksum: true, bm54.RawData);
 					varBits.ReserveChecksum();
 					break;
@@ -524,12 +524,12 @@ namespace SolnoVex.Coding.Ski
 				case 51:
 				case 54:
 					varBits.SetStart(8, 7);
-					varBits.SetBits(4, useChecksum: false, (int)bm.Position);
-					varBits.SetBits(5, useChecksum: false, (int)bm.BTHour);
-					varBits.SetBits(5, useChecksum: false, (int)bm.BTMinute / 2);
-					varBits.SetBits(7, useChecksum: false, (int)bm.CompanyOffset);
-					varBits.SetBits(3, useChecksum: false, (int)bm.UseCounter);
-					varBits.SetBits(4, useChecksum: false, (int)bm.Transaction);
+					varBits.SetBits(4, useChecksum: false, bm.Position);
+					varBits.SetBits(5, useChecksum: false, bm.BTHour);
+					varBits.SetBits(5, useChecksum: false, bm.BTMinute / 2);
+					varBits.SetBits(7, useChecksum: false, bm.CompanyOffset);
+					varBits.SetBits(3, useChecksum: false, bm.UseCounter);
+					varBits.SetBits(4, useChecksum: false, bm.Transaction);
 					break;
 			}
 
