@@ -82,12 +82,12 @@ namespace SolnoVex.Coding.Loyalty
         {
             if (deleteExisting)
             {
-                datacarrier.MarkLayerForDeletionIfExist(27, companyId);
+                datacarrier.MarkLayerForDeletionIfExist((int)SD_APPLICATION_ID.Loyalty, companyId);
             }
             RFLayer layer = datacarrier.CreateNewlayer();
             layer.DataContainsExpiryDateInfo = false;
             layer.ExpiryDate = expiryDate;
-            layer.ApplicationNumber = 27;
+            layer.ApplicationNumber = (int)SD_APPLICATION_ID.Loyalty;
             layer.CompanyNumber = companyId;
             PutDataInLayer(layer, bm);
             return layer;

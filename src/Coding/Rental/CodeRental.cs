@@ -13,12 +13,12 @@ namespace SolnoVex.Coding.Rental
             {
                 // Only done on request, so a caller can keep an existing rental layer of the same
                 // company alongside the new one.
-                datacarrier.MarkLayerForDeletionIfExist(23, companyId);
+                datacarrier.MarkLayerForDeletionIfExist((int)SD_APPLICATION_ID.Rental, companyId);
             }
             RFLayer layer = datacarrier.CreateNewlayer();
             layer.DataContainsExpiryDateInfo = false;
             layer.ExpiryDate = expiryDate;
-            layer.ApplicationNumber = 23;
+            layer.ApplicationNumber = (int)SD_APPLICATION_ID.Rental;
             layer.CompanyNumber = companyId;
             PutDataInLayer(layer, bm);
             return layer;

@@ -14,7 +14,7 @@ namespace SolnoVex.Coding.Ski
             // Application 32 marks this layer as the OCC ticket; the issuer region also fills the
             // first 13 bits of the signed OCC block.
             var l = dc.CreateNewlayer();
-            l.ApplicationNumber = 32;
+            l.ApplicationNumber = (int)SD_APPLICATION_ID.OnCardCompatibility;
             l.CompanyNumber = data.IssuerRegion;
             var expDate = new KD_TIME(data.ExpiryDate);
             // Fix block

@@ -21,7 +21,7 @@ namespace SolnoVex.Coding.Ski
             // Sections has to exist before the constructor returns, because both encoders loop
             // over bm53.Sections.
             bm53.Initialize();
-            mm54 = new sd_mask54_area[5];
+            mm54 = new sd_mask54_area[CodeMask54.MAX_AREA];
         }
 
 
@@ -143,14 +143,14 @@ namespace SolnoVex.Coding.Ski
 				bool openBitmapsV3 = enableOpenBitmapsV3 && (bm.MaskNumber >= 50 && bm.MaskNumber <= 54);
 				// The fixed-part size must match the numBitFix that PrepareDataIso uses for its
 				// checksum.
-				_fixBit = new CodeBitArray(openBitmapsV3 ? 138 : 108);
+				_fixBit = new CodeBitArray(openBitmapsV3 ? SkiHelper.NB_BITS_ISO_FIX_V3 : SkiHelper.NB_BITS_ISO_FIX_V1);
 				_varBit = new CodeBitArray(SkiHelper.GetNumBitIsoVar(bm.MaskNumber));
 				PrepareDataIso(openBitmapsV3);
 			}
 			else
 			{
 				// Non-ISO chips carry a single 157-bit fixed part with no variable part.
-				_fixBit = new CodeBitArray(157);
+				_fixBit = new CodeBitArray(SkiHelper.NB_BITS_NON_ISO);
 				_varBit = null;
 				PrepareDataNoIso(applicationId, companyId);
 			}
@@ -381,7 +381,7 @@ namespace SolnoVex.Coding.Ski
 			// chosen for _fixBit in MakeNewLayer.
 			if (bm.MaskNumber >= 50 && bm.MaskNumber <= 54 && openBitmapsV3)
 			{
-				numBitFix = 138;
+				numBitFix = SkiHelper.NB_BITS_ISO_FIX_V3;
 				var layCodeFix = 3;
 				fixBits.SetBits(6, useChecksum: false, bm.MaskNumber);
 				fixBits.SetBits(3, useChecksum: false, layCodeFix);
@@ -399,7 +399,7 @@ namespace SolnoVex.Coding.Ski
 			}
 			else
 			{
-				numBitFix = 108;
+				numBitFix = SkiHelper.NB_BITS_ISO_FIX_V1;
 				// The layout code is 3 for V3 layers, 2 for mask 25 and 1 for every other layer.
 				var layCodeFix = bm.MaskNumber == 25 ? 2 : 1;
 				fixBits.SetBits(6, useChecksum: false, bm.MaskNumber);

@@ -56,7 +56,7 @@ namespace SolnoVex.Coding.Ski
         {
             // Application 32 layers use the OCC format and need the key finder; every other
             // application number is decoded as a ski layer.
-            if (layer.ApplicationNumber == 32)
+            if (layer.ApplicationNumber == (int)SD_APPLICATION_ID.OnCardCompatibility)
             {
                 return new DecodeOcc(layer, keyFinder);
             }
