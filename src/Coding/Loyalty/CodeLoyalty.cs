@@ -51,11 +51,11 @@ namespace SolnoVex.Coding.Loyalty
         /// </summary>
         internal static bm_client FromByteArray(byte[] fixData, byte[] varData)
         {
-            bm_client rClass = new bm_client();
-            rClass.nClientCode = BitConverter.ToInt32(fixData, 1);
-            rClass.nCardType = varData[0];
-            rClass.ContractCode = System.Text.Encoding.ASCII.GetString(varData, 1, 5).TrimEnd('\0');
-            return rClass;
+            bm_client client = new bm_client();
+            client.nClientCode = BitConverter.ToInt32(fixData, 1);
+            client.nCardType = varData[0];
+            client.ContractCode = System.Text.Encoding.ASCII.GetString(varData, 1, 5).TrimEnd('\0');
+            return client;
         }
 
         /// <summary>

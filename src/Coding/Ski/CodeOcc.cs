@@ -13,9 +13,9 @@ namespace SolnoVex.Coding.Ski
         {
             // Application 32 marks this layer as the OCC ticket; the issuer region also fills the
             // first 13 bits of the signed OCC block.
-            var l = dc.CreateNewlayer();
-            l.ApplicationNumber = (int)SD_APPLICATION_ID.OnCardCompatibility;
-            l.CompanyNumber = data.IssuerRegion;
+            var layer = dc.CreateNewlayer();
+            layer.ApplicationNumber = (int)SD_APPLICATION_ID.OnCardCompatibility;
+            layer.CompanyNumber = data.IssuerRegion;
             var expDate = new KD_TIME(data.ExpiryDate);
             // Fix block
             var fixBuffer = new CodeBitArray(32);
@@ -60,7 +60,7 @@ namespace SolnoVex.Coding.Ski
             // The CRC goes into the leading 16-bit slot. Any later change to occBuffer would
             // invalidate both CRC and signature.
             occBuffer.SetBits(0, 16, crc);
-            byte[] hash;
+            byte[] layerData;
             byte[] signature;
             byte[] fixpart = fixBuffer.ToByteArray();
             try
@@ -76,13 +76,13 @@ namespace SolnoVex.Coding.Ski
                 // exception as inner.
                 throw new Exception("Invalid private key (RsaCrypt)", ex);
             }
-            hash = new byte[fixpart.Length + signature.Length];
-            Array.Copy(fixpart, 0, hash, 0, fixpart.Length);
-            Array.Copy(signature, 0, hash, fixpart.Length, signature.Length);
-            l.SetFixDataWithExpiryDate(hash);
+            layerData = new byte[fixpart.Length + signature.Length];
+            Array.Copy(fixpart, 0, layerData, 0, fixpart.Length);
+            Array.Copy(signature, 0, layerData, fixpart.Length, signature.Length);
+            layer.SetFixDataWithExpiryDate(layerData);
             // 416 bits is the 32 fix bits plus 384. The count matches only when the signature is
             // 48 bytes.
-            l.DataBitCount = 416;
+            layer.DataBitCount = 416;
             // now the var part
             var varBuffer = new CodeBitArray(20 * 8);
             varBuffer.SetNextBits(16, 0); // checksum to be calculated
@@ -110,11 +110,11 @@ namespace SolnoVex.Coding.Ski
             var inVarData = varBuffer.ToByteArray(); 
             // Checksums must be complete before this call. VarData is set to the same array that
             // was passed in.
-            SDCrypt.SDCryptDatacarrier(true, dc.Descriptor.ChipId, l.ApplicationNumber, dc.Descriptor.SerialNumber, inVarData);
-            l.VarData = inVarData;
+            SDCrypt.SDCryptDatacarrier(true, dc.Descriptor.ChipId, layer.ApplicationNumber, dc.Descriptor.SerialNumber, inVarData);
+            layer.VarData = inVarData;
             // The fields fill exactly 160 bits: 64, then 32, then 32, then 32.
-            l.VarDataBitCount = 160;
-            return l;
+            layer.VarDataBitCount = 160;
+            return layer;
         }
 
         private static int ConvertDateToOcc(DateTime date)
