@@ -37,7 +37,7 @@ namespace SolnoVex.Coding.Ski
 
                 // The first bit of each area is the marker; the remaining Len - 1 bits hold Days.
                 var marker = dba.GetInt32(pos - len, 1);
-                areas[i].Marker = marker == 0 ? false : true;
+                areas[i].Marker = marker != 0;
                 areas[i].Days = dba.GetInt32(pos - len + 1, len - 1);
 
                 pos -= len;

@@ -112,9 +112,9 @@ namespace SolnoVex.Coding.Ski
             byte[] data = (byte[])layer.Data?.Clone() ?? new byte[0];
             SDCrypt.SDCryptDatacarrier(false, descriptor.ChipId, layer.ApplicationNumber, descriptor.SerialNumber, data);
             DecodeBitArray fixBit = new DecodeBitArray(data);
-            int fixBits = Math.Min(layer.DataBitCount, fixBit.Length);
+            int fixBitCount = Math.Min(layer.DataBitCount, fixBit.Length);
             // The mask (6 bits) and the ISO layout code (3 bits) follow the expiry at byte 2, bit 7.
-            if (fixBits < 25)
+            if (fixBitCount < 25)
             {
                 return DecodeStatus.InsufficientFixData;
             }
@@ -127,7 +127,7 @@ namespace SolnoVex.Coding.Ski
             bool iso = KDHelper.IsChipIso(descriptor.ChipId);
             OpenBitmapV3 = iso && fixBit.GetInt32(22, 3) == 3;
             int numBitFix = !iso ? SkiHelper.NB_BITS_NON_ISO : OpenBitmapV3 ? SkiHelper.NB_BITS_ISO_FIX_V3 : SkiHelper.NB_BITS_ISO_FIX_V1;
-            if (fixBits < numBitFix)
+            if (fixBitCount < numBitFix)
             {
                 return DecodeStatus.InsufficientFixData;
             }
